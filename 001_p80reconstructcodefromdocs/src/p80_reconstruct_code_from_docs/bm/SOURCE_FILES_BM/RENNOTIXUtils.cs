@@ -56,7 +56,8 @@ namespace RENNOTIX.Utilites
             }
             finally
             {
-                WTSFreeMemory(buffer);
+                if (buffer != IntPtr.Zero)
+                    WTSFreeMemory(buffer);
                 buffer = IntPtr.Zero;
             }
 
