@@ -49,7 +49,7 @@ namespace ButtonMonitor_net2
         //Methods
         public void Clean()
         {
-            string xmlPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Northwind\Photo Frame\BM.settings.xml";
+            string xmlPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Northwind\Photo Frame\BM2.settings.xml";
             if (File.Exists(xmlPath))
             {
                 File.Delete(xmlPath);
@@ -63,7 +63,7 @@ namespace ButtonMonitor_net2
             {
                 Directory.CreateDirectory(path);
             }
-            string pathAndFile = path + "BM.settings.xml";
+            string pathAndFile = path + "BM2.settings.xml";
             TextWriter w = new StreamWriter(pathAndFile, false);
             s.Serialize(w, this);
             w.Close();
