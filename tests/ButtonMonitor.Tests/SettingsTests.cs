@@ -8,9 +8,14 @@ namespace ButtonMonitor.Tests
 {
     public class SettingsTests
     {
+        private static string Buttons(settings s)
+        {
+            return string.Join(",", s.ButtonsInfo.Select(b => b.Button + " " + b.Action));
+        }
+
         private static void AssertDefaults(settings s)
         {
-            Assert.Equal("1 smartcopy", string.Join(",", s.ButtonsInfo.Select(b => b.Button + " " + b.Action)));
+            Assert.Equal("1 smartcopy", Buttons(s));
             Assert.Equal(new[] { "0A480A48" }, s.VidsPids);
         }
 
@@ -20,7 +25,7 @@ namespace ButtonMonitor.Tests
             TestProgram.WriteUserSettings("<settings><ButtonsInfo><ButtonInfo DisplayName=\"Photos\" Button=\"3\" Action=\"photoframe\" CanConfig=\"true\" />"
                 + "</ButtonsInfo><VidsPids><string>12341234</string></VidsPids></settings>");
             settings s = settings.Read();
-            Assert.Equal("3 photoframe", string.Join(",", s.ButtonsInfo.Select(b => b.Button + " " + b.Action)));
+            Assert.Equal("3 photoframe", Buttons(s));
             Assert.Equal(new[] { "12341234" }, s.VidsPids);
 
             TestProgram.WriteUserSettings("<settings><ButtonsInfo>");
