@@ -113,7 +113,7 @@ namespace ButtonMonitor.Tests
         [Fact]
         public void Step9_Exit_ends_the_program()
         {
-            Click(f.Field<ToolStripMenuItem>("exitforToolStripMenuItem"));
+            Click(Menu("exitforToolStripMenuItem"));
             Assert.True(f.UI.Join(10000));
         }
     }

@@ -96,7 +96,7 @@ namespace ButtonMonitor.Tests
         // the next program that a button or menu starts, with its arguments
         public string NextStart(int before)
         {
-            for (int i = 0; i < 100 && File.ReadAllLines(Log).Length <= before; i++)
+            for (int i = 0; i < 100 && Started() <= before; i++)
                 Thread.Sleep(100);
             return File.ReadAllLines(Log).ElementAtOrDefault(before);
         }
