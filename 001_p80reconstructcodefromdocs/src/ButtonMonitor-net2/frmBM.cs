@@ -296,19 +296,19 @@ namespace ButtonMonitor_net2
                         CdRoms[0].ToggleTray();
                     break;
                 case "vistabackup":
-                    LonchVistaBackUp();
+                    LaunchVistaBackUp();
                     break;
                 case "photoframe":
-                    LonchPhotoFrame();
+                    LaunchPhotoFrame();
                     break;
                 case "smartcopy":
-                    LonchSmartCopy();
+                    LaunchSmartCopy();
                     break;
                 case "pbautobackup":
-                    LonchAutoBackup("/BKP");
+                    LaunchAutoBackup("/BKP");
                     break;
                 case "audioplaylistmaker":
-                    LonchPlayListMaker();
+                    LaunchPlayListMaker();
                     break;
                 default:
                     if (action.ToLower().StartsWith("file:"))
@@ -316,7 +316,7 @@ namespace ButtonMonitor_net2
                         action = action.ToLower().Replace("file:", "");
                         if (!action.Contains(@":\"))
                             action = Path.GetDirectoryName(Application.ExecutablePath) + "\\" + action;
-                        LonchProg(action, "", false);
+                        LaunchProg(action, "", false);
                     }
                     break;
             }
@@ -677,7 +677,7 @@ namespace ButtonMonitor_net2
             return CT;
         }
 
-        private void LonchAutoBackup(string arguments)
+        private void LaunchAutoBackup(string arguments)
         {
             string[] options = { @"C:\Program Files (x86)\Packard Bell\AutoBackup\AutoBackup.exe"
                                 ,@"C:\Program Files\Calmelix Bell\AutoBackup\AutoBackup.exe"
@@ -698,7 +698,7 @@ namespace ButtonMonitor_net2
 
             if (target != "")
             {
-                LonchProg(target, arguments, false);
+                LaunchProg(target, arguments, false);
             }
             else
             {
@@ -706,7 +706,7 @@ namespace ButtonMonitor_net2
             }
         }
 
-        private void LonchPlayListMaker()
+        private void LaunchPlayListMaker()
         {
             string target = localpath + "AudioPlayListMaker.exe";
             string argument = "";
@@ -717,10 +717,10 @@ namespace ButtonMonitor_net2
                     argument = argument + "-s" + GetCardType(item.Substring(0,1)).ToString() + item.Substring(0, 1) + " ";
                 }
             }
-            LonchProg(target, argument, false);
+            LaunchProg(target, argument, false);
         }
 
-        private void LonchSmartCopy()
+        private void LaunchSmartCopy()
         {
             string target = localpath + "SmartCopy.exe";
             string argument = "";
@@ -733,10 +733,10 @@ namespace ButtonMonitor_net2
             }
             if (argument == "")
             argument = "-j00";
-            LonchProg(target, argument, false);
+            LaunchProg(target, argument, false);
         }
 
-        private void LonchPhotoFrame()
+        private void LaunchPhotoFrame()
         {
             Process[] listProc = Process.GetProcessesByName("PhotoFrame");
             if (listProc.Length > 0)
@@ -765,20 +765,20 @@ namespace ButtonMonitor_net2
                 }
                 if (argument == "")
                     argument = "-j00";
-                LonchProg(target, argument, false);
+                LaunchProg(target, argument, false);
             }
         }
 
-        private void LonchVistaBackUp()
+        private void LaunchVistaBackUp()
         {
             string target = Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\sdclt.exe";
             if (!File.Exists(target))
                 target = Environment.ExpandEnvironmentVariables("%systemroot%\\Sysnative") + @"\sdclt.exe"; // Used for x86 Code running on x64
             string argument = "";
-            LonchProg(target, argument, false);
+            LaunchProg(target, argument, false);
         }
 
-        private void LonchProg(string target, string arguments, bool Wait)
+        private void LaunchProg(string target, string arguments, bool Wait)
         {
             try
             {
@@ -796,7 +796,7 @@ namespace ButtonMonitor_net2
             }
         }
 
-        private void CardDetect(string drive, bool interted)
+        private void CardDetect(string drive, bool inserted)
         {
             Process[] listProc = Process.GetProcessesByName("PhotoFrame");
             if (listProc.Length > 0)
@@ -814,9 +814,9 @@ namespace ButtonMonitor_net2
             }
         }
 
-        private int getper(int part, int hole)
+        private int GetPercent(int part, int whole)
         {
-            double ss = (double)part / (double)hole;
+            double ss = (double)part / (double)whole;
             return System.Convert.ToInt32(ss * 100);
         }
 
@@ -828,15 +828,15 @@ namespace ButtonMonitor_net2
                 case "photoframe":
                     target = localpath + "PhotoFrame.exe";
                     argument = "-f";
-                    LonchProg(target, argument, false);
+                    LaunchProg(target, argument, false);
                     break;
                 case "smartcopy":
                     target = localpath + "SmartCopy.exe";
                     argument = "-f";
-                    LonchProg(target, argument, false);
+                    LaunchProg(target, argument, false);
                     break;
                 case "pbautobackup":
-                    LonchAutoBackup("");
+                    LaunchAutoBackup("");
                     break;
             }
         }
