@@ -61,8 +61,7 @@ namespace RENNOTIX.Utilites
                 buffer = IntPtr.Zero;
             }
 
-            int i = WTSGetActiveConsoleSessionId();
-            if (i == sid)
+            if (WTSGetActiveConsoleSessionId() == sid)
                 return true;
 
             return false;

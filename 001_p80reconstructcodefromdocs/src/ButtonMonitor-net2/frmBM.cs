@@ -519,9 +519,7 @@ namespace ButtonMonitor_net2
             if (this.InvokeRequired)
             {
                 RENNOTIXButtonChangedEventHandler handler = new RENNOTIXButtonChangedEventHandler(m_oRENNOTIXButtonDevice_OnButtonChanged);
-                object[] args2 = new object[] { sender, args };
-
-                this.Invoke(handler, args2);
+                this.Invoke(handler, sender, args);
                 return;
             }
 
@@ -559,9 +557,7 @@ namespace ButtonMonitor_net2
             if(this.InvokeRequired)
             {
                 EventHandler handler = new EventHandler(m_oRENNOTIXButtonDevice_OnDeviceRemoved);
-                object[] args = new object[] { sender, e };
-
-                this.Invoke(handler, args);
+                this.Invoke(handler, sender, e);
                 return;
             }
         }
@@ -774,8 +770,7 @@ namespace ButtonMonitor_net2
             string target = Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\sdclt.exe";
             if (!File.Exists(target))
                 target = Environment.ExpandEnvironmentVariables("%systemroot%\\Sysnative") + @"\sdclt.exe"; // Used for x86 Code running on x64
-            string argument = "";
-            LaunchProg(target, argument, false);
+            LaunchProg(target, "", false);
         }
 
         private void LaunchProg(string target, string arguments, bool Wait)
@@ -816,24 +811,18 @@ namespace ButtonMonitor_net2
 
         private int GetPercent(int part, int whole)
         {
-            double ss = (double)part / (double)whole;
-            return System.Convert.ToInt32(ss * 100);
+            return System.Convert.ToInt32((double)part / whole * 100);
         }
 
         private void showSettings(string action)
         {
-            string target, argument;
             switch (action.ToLower())
             {
                 case "photoframe":
-                    target = localpath + "PhotoFrame.exe";
-                    argument = "-f";
-                    LaunchProg(target, argument, false);
+                    LaunchProg(localpath + "PhotoFrame.exe", "-f", false);
                     break;
                 case "smartcopy":
-                    target = localpath + "SmartCopy.exe";
-                    argument = "-f";
-                    LaunchProg(target, argument, false);
+                    LaunchProg(localpath + "SmartCopy.exe", "-f", false);
                     break;
                 case "pbautobackup":
                     LaunchAutoBackup("");

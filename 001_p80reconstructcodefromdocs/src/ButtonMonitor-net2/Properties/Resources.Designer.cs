@@ -36,8 +36,7 @@ namespace ButtonMonitor.Properties
             {
                 if (object.ReferenceEquals(resourceMan, null))
                 {
-                    ResourceManager resourceManager = new ResourceManager("ButtonMonitor.Properties.Resources", typeof(Resources).Assembly);
-                    resourceMan = resourceManager;
+                    resourceMan = new ResourceManager("ButtonMonitor.Properties.Resources", typeof(Resources).Assembly);
                 }
                 return resourceMan;
             }
