@@ -122,7 +122,7 @@ namespace ButtonMonitor_net2
             }
             catch
             {
-                //doe snothing, default will be returned
+                //do nothing, default will be returned
                 settings p = new settings();
                 p.VidsPids = new List<string>();
                 p.VidsPids.Add("0A480A48");
